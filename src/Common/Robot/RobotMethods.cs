@@ -46,10 +46,10 @@ namespace Common.Robot
             {
                 // TimeRobotPerTile is in milliseconds. With tile size 1, fixedDeltaTime 0.02 and
                 // 2000 ms, each step moves 0.01, so one tile takes 100 steps.
-                var distanceToTravel = Constants.SIZE_TILE * Time.fixedDeltaTime / (robot.simulationManager.parameters.TimeRobotPerTile / 1000);
+                var distanceToTravel = Constants.SIZE_TILE * Time.fixedDeltaTime / (robot.simulationManager.parameters.TimeRobotPerTile / 1000f);
                 // Turning is scaled by the same time, so a turn of Rotation degrees takes as long
                 // as one tile.
-                var rotateToTravel = robot.simulationManager.parameters.Rotation * Time.fixedDeltaTime / (robot.simulationManager.parameters.TimeRobotPerTile / 1000);
+                var rotateToTravel = robot.simulationManager.parameters.Rotation * Time.fixedDeltaTime / (robot.simulationManager.parameters.TimeRobotPerTile / 1000f);
                 robotMonoBehaviour.transform.localPosition = Vector3.MoveTowards(
                     robotMonoBehaviour.transform.localPosition , new Vector3(robot.simulationManager.GetCurrentNode(robotMonoBehaviour.gameObject.GetInstanceID()).GridPosition.Row * Constants.SIZE_TILE,
                         robotMonoBehaviour.transform.localPosition.y,
