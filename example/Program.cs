@@ -3,7 +3,6 @@
 // dotnet run --project example -- <Mode> <StreamingAssets folder> [script]
 using System;
 using System.IO;
-using Common.Scripts;
 using DefaultNamespace;
 using Example;
 using Trainer;
