@@ -30,7 +30,7 @@ while (!manager.simulationDone && framesAfterScript <= 2 * decisionInterval)
         roundsShown = trainer.RoundsPlayed;
         Show("after round " + roundsShown);
     }
-    if (trainer == null || trainer.Finished) framesAfterScript++;
+    if (trainer == null || trainer.Finished || manager.collisions) framesAfterScript++;
 }
 
 Show("at the end");

@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using Common.Robot;
 using Common.Scripts;
+using Example;
 using Unity.MLAgents.Policies;
 using UnityEngine;
 using Xunit;
@@ -106,6 +108,22 @@ namespace Tests
             Sim.Frames(2 * Sim.Interval);
             Assert.Equal(at, robot.position);
             Assert.Equal(1, Sim.Trainer.RoundsPlayed);
+        }
+
+        [Fact]
+        public void TheStartEndsAfterACollisionWithRoundsLeftInTheScript()
+        {
+            var assets = Sim.Assets();
+            var script = Path.Combine(assets, "script.json");
+            File.WriteAllText(script, """[{"Move": [[0, 2, 0, 0, 0, 0]]}, {}, {}]""");
+            Console.SetOut(Sim.Output = new StringWriter());
+
+            var run = System.Threading.Tasks.Task.Run(() => typeof(WarehouseScene).Assembly.EntryPoint.Invoke(null, new object[] {new[] {"OfflineCentralized", assets, script}}));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "the run did not end");
+            var end = Sim.Output.ToString().Split("at the end")[1];
+            Assert.Contains("GUI: Collision!", end);
+            Assert.DoesNotContain("statistics", end);
         }
     }
 }
