@@ -117,6 +117,10 @@ namespace Tests
             Assert.Equal(8, (int) saved["MaxWaitingTime"]);
             Assert.Equal(6.5, (double) saved["AvgWaitingTime"]);
             Assert.Equal(13, (int) saved["TotalWaitingTime"]);
+            // A released task that is not delivered yet has no waiting time.
+            stats.TaskAvailable(Make(3), 2);
+            stats.SaveStatistics(file);
+            Assert.Equal(13, (int) JObject.Parse(File.ReadAllText(file))["TotalWaitingTime"]);
             Assert.Equal("task with id 1 is already available", Assert.Throws<ArgumentException>(() => stats.TaskAvailable(Make(1), 6)).Message);
             Assert.Equal("task with id 2 is not available", Assert.Throws<ArgumentException>(() => stats.TaskPickedUp(Make(2), 6)).Message);
             Assert.Equal("task with id 2 is not available", Assert.Throws<ArgumentException>(() => stats.TaskDelivered(Make(2), 6)).Message);

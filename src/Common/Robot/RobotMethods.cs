@@ -99,10 +99,9 @@ namespace Common.Robot
                 PickUp(robot);
             if (deliver == 1)
             {
-                // The manager drops the task before Deliver checks the position, and a replacement
-                // is added only after Deliver returns.
-                robot.simulationManager.RemoveTask(robot.assignedTask);
-                Deliver(robot, defaultColor);
+                // Deliver checks the position before the manager drops the task and adds a
+                // replacement.
+                robot.simulationManager.RemoveTask(Deliver(robot, defaultColor));
                 robot.simulationManager.AddNewTask();
             }
         }

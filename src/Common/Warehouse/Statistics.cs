@@ -43,7 +43,7 @@ namespace Common.Warehouse
         /// <param name="file">The path to the file to save the statistics.</param>
         public void SaveStatistics(string file)
         {
-            // Max and Average throw on an empty sequence, so saving needs at least one recorded
+            // Max and Average throw on an empty sequence, so saving needs at least one delivered
             // task.
             var durations = ComputeWaitingTimes();
             File.WriteAllText(file,
@@ -146,12 +146,13 @@ namespace Common.Warehouse
 
         /// <summary>
         /// Counts both the release step and the delivery step, so release 3 and delivery 7 give 5.
-        /// An undelivered task overflows: int.MaxValue - 3 + 1 wraps to a negative number.
+        /// An undelivered task has no waiting time yet and is left out.
         /// </summary>
         private IEnumerable<int> ComputeWaitingTimes()
         {
             // + 1 because otherwise the waiting time would become 0 when it should be 1
-            return taskTimeSteps.Values.Select(times => times.Delivered - times.Available + 1);
+            return taskTimeSteps.Values.Where(times => times.Delivered != int.MaxValue)
+                .Select(times => times.Delivered - times.Available + 1);
         }
     }
 }
