@@ -55,14 +55,13 @@ namespace Common.Scripts
                 move -= Vector3.up * speed * Time.deltaTime;
             }
 
-            var transform1 = transform;
-            transform1.Translate(move);
+            transform.Translate(move);
 
             if (Input.GetMouseButton(1))
             {
                 // Mouse Y becomes pitch about the x axis and Mouse X becomes yaw about the y axis.
                 var mouseInput = new Vector3(Input.GetAxis("Mouse Y"), Input.GetAxis("Mouse X"), 0f);
-                transform1.eulerAngles += sensitivity * mouseInput;
+                transform.eulerAngles += sensitivity * mouseInput;
             }
         }
     }

@@ -24,11 +24,10 @@ namespace Common.SideChannels {
         /// </summary>
         /// <param name="message">The message to be sent.</param>
         public void SendEnv(string message) {
-            var msg = message;
             // Disposing the message after queueing relies on the queue keeping its own copy of the
             // message data.
             using (var msgOut = new OutgoingMessage()) {
-                msgOut.WriteString(msg);
+                msgOut.WriteString(message);
                 QueueMessageToSend(msgOut);
             }
         }

@@ -40,11 +40,9 @@ namespace Common.SideChannels
         /// <param name="message">The message to be sent.</param>
         public void SendEnv(string message)
         {
-
-            var msg = message;
             using (var msgOut = new OutgoingMessage())
             {
-                msgOut.WriteString(msg);
+                msgOut.WriteString(message);
                 QueueMessageToSend(msgOut);
             }
         }

@@ -300,7 +300,7 @@ namespace Common.SimulationManager
         /// <param name="simulationManager">The simulation manager instance.</param>
         private static void SetUpBehaviorParameters(ISimulationManager simulationManager)
         {
-            var agent = (Component)simulationManager.GetMonoBehaviour();
+            var agent = simulationManager.GetMonoBehaviour();
             var behaviorParameters = agent.GetComponent<BehaviorParameters>();
             // The sizes grow with the robot count: one observation block and one action block per
             // robot, so a single agent controls every robot.
