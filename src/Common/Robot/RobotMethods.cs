@@ -168,26 +168,26 @@ namespace Common.Robot
         
         private static void DeactivateCross(IRobot robot)
         {
-            var robotCross = robot.GetMonoBehaviour();
+            var robotMonoBehaviour = robot.GetMonoBehaviour();
             // Depends on this exact child hierarchy. A missing child makes Find return null and
             // this line throw.
-            robotCross.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_1).gameObject.SetActive(false);
-            robotCross.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_2).gameObject.SetActive(false);
+            robotMonoBehaviour.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_1).gameObject.SetActive(false);
+            robotMonoBehaviour.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_2).gameObject.SetActive(false);
         }
 
         private static void ActivateCross(IRobot robot, Task assignedTask)
         {
-            var robotCross = robot.GetMonoBehaviour();
+            var robotMonoBehaviour = robot.GetMonoBehaviour();
             
-            robotCross.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_1).gameObject.SetActive(true);
-            robotCross.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_2).gameObject.SetActive(true);
+            robotMonoBehaviour.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_1).gameObject.SetActive(true);
+            robotMonoBehaviour.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_2).gameObject.SetActive(true);
 
             // The task must still be in currentTasks. The cross shows the inverse of the task's
             // endpoint colour.
             Color negativeColor = UtilityMethods.GetNegativeColor(robot.simulationManager.currentTasks[assignedTask]);
             //Associate a cross and the inverse of the endpoints color
-            robotCross.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_1).GetComponent<Renderer>().material.color = negativeColor;
-            robotCross.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_2).GetComponent<Renderer>().material.color = negativeColor;
+            robotMonoBehaviour.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_1).GetComponent<Renderer>().material.color = negativeColor;
+            robotMonoBehaviour.transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).Find(Constants.ROBOT_CROSS_PART_2).GetComponent<Renderer>().material.color = negativeColor;
         }
     }
 }

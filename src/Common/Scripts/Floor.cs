@@ -120,15 +120,15 @@ namespace Common.Scripts
         /// <returns></returns>
         public static Bounds GetBoundsWithChildren(this GameObject gameObject)
         {
-            var kiddos = gameObject.GetComponentsInChildren<Renderer>();
+            var renderers = gameObject.GetComponentsInChildren<Renderer>();
             // With no renderers the result is a zero-size box at the origin. Later renderers are
             // added only while enabled.
-            Bounds bounds = (kiddos.Length == 0) ? new Bounds() : kiddos[0].bounds;
-            for (int i = 1; i < kiddos.Length; i++)
+            Bounds bounds = (renderers.Length == 0) ? new Bounds() : renderers[0].bounds;
+            for (int i = 1; i < renderers.Length; i++)
             {
-                if (kiddos[i].enabled)
+                if (renderers[i].enabled)
                 {
-                    bounds.Encapsulate(kiddos[i].bounds);
+                    bounds.Encapsulate(renderers[i].bounds);
                 }
             }
             return bounds;
