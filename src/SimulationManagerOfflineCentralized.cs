@@ -38,7 +38,7 @@ public class SimulationManagerOfflineCentralized : Agent, ISimulationManager
     public Dictionary<int, GameObject> robotGameObjects { get; set; }
     public bool collisions { get; set; }
     public bool simulationDone { get; set; }
-    public bool simulationWaitingForFirstAction { get; set; }
+    public bool firstActionReceived { get; set; }
     public Common.SideChannels.EnvSideChannel envChannel { get; set; }
     public Common.SideChannels.TaskSideChannel taskChannel { get; set; }
     public Common.Warehouse.Statistics stats { get; set; }

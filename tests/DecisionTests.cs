@@ -54,7 +54,7 @@ namespace Tests
             Sim.Frames(3 * Sim.Interval);
 
             Assert.Equal(timeStep, scene.Manager.timeStep);
-            Assert.False(scene.Manager.simulationWaitingForFirstAction);
+            Assert.False(scene.Manager.firstActionReceived);
             Assert.True(scene.Label.enabled);
         }
 

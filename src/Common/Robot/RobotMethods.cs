@@ -75,9 +75,9 @@ namespace Common.Robot
         public static void OnActionReceived(IRobot robot, ActionBuffers actionBuffers, Color defaultColor)
         {
             // Set on the first action received and never cleared here.
-            if (!robot.simulationManager.simulationWaitingForFirstAction)
+            if (!robot.simulationManager.firstActionReceived)
             {
-                robot.simulationManager.simulationWaitingForFirstAction = true;
+                robot.simulationManager.firstActionReceived = true;
             }
  
             // Layout is [robotID, row, column, degrees, pickUp, deliver]. Only the value 1

@@ -28,7 +28,7 @@ namespace Common.Scripts
         void Update()
         {
             // labelShown keeps this from disabling the text again on every later frame.
-            if (simulationManager.simulationWaitingForFirstAction && labelShown)
+            if (simulationManager.firstActionReceived && labelShown)
             {
                 labelShown = false;
                 gameObject.GetComponent<Text>().enabled = false;

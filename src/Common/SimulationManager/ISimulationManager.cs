@@ -33,7 +33,7 @@ namespace Common.SimulationManager
         /// </summary>
         bool collisions { get; set; }
         bool simulationDone { get; set; }
-        bool simulationWaitingForFirstAction { get; set; }
+        bool firstActionReceived { get; set; }
         
         EnvSideChannel envChannel { get; set; }
         TaskSideChannel taskChannel { get; set; }

@@ -163,9 +163,9 @@ namespace Common.SimulationManager
         public static void OnActionReceived<T>(ISimulationManager simulationManager, ActionBuffers actionBuffers) where T : IRobot
         {
             // Once set, the flag stays true; it hides the waiting label.
-            if (!simulationManager.simulationWaitingForFirstAction)
+            if (!simulationManager.firstActionReceived)
             {
-                simulationManager.simulationWaitingForFirstAction = true;
+                simulationManager.firstActionReceived = true;
             }
 
             for (var agent = 0; agent < simulationManager.parameters.NumberOfRobots; agent++)
