@@ -69,12 +69,12 @@ namespace DefaultNamespace
         public static readonly int CODE_PARKING = 2;
         
         //Task priorities
-        public static readonly int PRIORITIY_LOW = 1;
+        public static readonly int PRIORITY_LOW = 1;
         /// <summary>
         /// The only accepted task priorities; ReadTasks rejects anything else.
         /// </summary>
-        public static readonly int PRIORITIY_MEDIUM = 2;
-        public static readonly int PRIORITIY_HIGH = 3;
+        public static readonly int PRIORITY_MEDIUM = 2;
+        public static readonly int PRIORITY_HIGH = 3;
 
         public static readonly string PATH_INPUT_OUTPUT = "/InputOutput.txt";
     }

@@ -411,7 +411,7 @@ namespace Common.SimulationManager
                     randomDelivery = simulationManager.endPoints.Keys
                         .ElementAt(random.Next(0, simulationManager.endPoints.Count));
                 // Random tasks take the next id from the shared counter.
-                var newTask = new Task(randomPickUp, randomDelivery, 0, Constants.PRIORITIY_LOW)
+                var newTask = new Task(randomPickUp, randomDelivery, 0, Constants.PRIORITY_LOW)
                 {
                     TaskId = simulationManager.currentTaskID++
                 };

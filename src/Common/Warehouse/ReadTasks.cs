@@ -50,9 +50,9 @@ namespace Common.Warehouse
                     throw new ArgumentException("Releasetime task cannot be equal to zero " + task.PickUp + " " + task.Delivery);
                 }
 
-                if (task.Priority != Constants.PRIORITIY_LOW &&
-                    task.Priority != Constants.PRIORITIY_MEDIUM &&
-                    task.Priority != Constants.PRIORITIY_HIGH)
+                if (task.Priority != Constants.PRIORITY_LOW &&
+                    task.Priority != Constants.PRIORITY_MEDIUM &&
+                    task.Priority != Constants.PRIORITY_HIGH)
                 {
                     throw new ArgumentException("Invalid priority for task" + task.PickUp + " " + task.Delivery + " " + task.Priority);
                 }
